@@ -57,8 +57,8 @@ namespace KNmHaculBD
         #region ReconexionServidor
         /// <summary>
         /// This rebuilds the channel and logs in again with the stored credentials. ProgramLogin
-        /// returns 0 on communication or timeout errors, so only a server-reported login failure
-        /// (1) throws here.
+        /// returns 1 both for a server-reported login failure and for communication or timeout
+        /// errors, so either throws here.
         /// </summary>
         void InicializaServer()
         {
@@ -149,9 +149,8 @@ namespace KNmHaculBD
             try
             {
                 vDatos = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref newParams, ref OwnerData);
-                // Params is reset to "" after the call, so values changed by ref in newParams are
-                // not returned to the caller.
-                Params = "";
+                // The values the service returns by ref in newParams go back to the caller.
+                Params = newParams;
                 return vDatos;
             }
             catch (FaultException fa)
@@ -164,14 +163,14 @@ namespace KNmHaculBD
                 // newParams is reused on retry. Whatever the failed first call did to it is what
                 // gets sent.
                 vDatos = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref newParams, ref OwnerData);
-                Params = "";
+                Params = newParams;
                 return vDatos;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
                 vDatos = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref newParams, ref OwnerData);
-                Params = "";
+                Params = newParams;
                 return vDatos;
             }
             catch (Exception ex)
@@ -326,7 +325,7 @@ namespace KNmHaculBD
 
 
         /// <summary>
-        /// Only ProgramLogin answers transport errors with a return code (0, with the text in
+        /// Only ProgramLogin answers transport errors with a return code (1, with the text in
         /// p_txtError) instead of an exception. InicializaServer depends on that.
         /// </summary>
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
@@ -352,13 +351,13 @@ namespace KNmHaculBD
                 // every returning path.
                 p_data_out = 0;
                 p_txtError = cex.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException tex)
             {
                 p_data_out = 0;
                 p_txtError = tex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {

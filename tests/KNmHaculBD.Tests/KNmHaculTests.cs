@@ -80,7 +80,7 @@ namespace KNmHaculBD.Tests
             Assert.Equal("Usuario o clave no válidos", txtError);
 
             host.Close();
-            Assert.Equal(0, hacul.ProgramLogin(new object[] { "ana", "clave" }, out data_out, out txtError));
+            Assert.Equal(1, hacul.ProgramLogin(new object[] { "ana", "clave" }, out data_out, out txtError));
             Assert.NotEmpty(txtError);
         }
 
@@ -108,7 +108,7 @@ namespace KNmHaculBD.Tests
             object parametros = 2;
             Assert.Equal("Luis", hacul.AS_GetRecords("rec", -1, out registros, 0, "select nombre from rec where codigo = @p1", ref parametros, ref owner));
             Assert.Equal(1, registros);
-            Assert.Equal("", parametros);
+            Assert.Equal(new object[] { 2 }, parametros);
             Assert.Contains("AS_GetRecords(\"rec\", -1, 0, \"select nombre from rec where codigo = @p1\", {2}, null)", salida.ToString());
 
             parametros = DBNull.Value;
@@ -229,6 +229,7 @@ namespace KNmHaculBD.Tests
             Assert.Equal(3, salida.ToString().Split('\n').Count(l => l.StartsWith("ProgramLogin(\"ana\", \"clave\")")));
 
             KNmHacul otro = Conectar();
+            parametros = 0;
             Reabrir();
             Assert.Throws<COMException>(() => hacul.AS_Execute("rc", "delete from rc", ref parametros, ref owner));
             object datos;
