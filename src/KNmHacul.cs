@@ -13,7 +13,7 @@ namespace KNmHaculBD
     [ComVisible(true)]
     public interface IKNmHacul
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string servidor, string puerto);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
 
@@ -50,8 +50,8 @@ namespace KNmHaculBD
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_servidor;
+        string g_puerto;
 
 
         #region ReconexionServidor
@@ -62,7 +62,7 @@ namespace KNmHaculBD
         /// </summary>
         void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
             // Passing the fields as out overwrites g_data_out and g_Txterror with this login's
             // results.
             int nerror = ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
@@ -70,16 +70,16 @@ namespace KNmHaculBD
                 throw new COMException(g_Txterror);
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string servidor, string puerto)
         {
             //ESTA VARIABLES SE UTILIZAN PARA VOLVER A LLAMAR A LA CONEXIÓN 
             //EN CASO DE CAERSE EL SERVIDOR
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = servidor;
+            g_puerto = puerto;
 
             // Values are stored before the channel is built, so a failing constructor still leaves
             // them in place for a later retry.
-            com = new ServiceWrapper<KNmHaculBD.ServiceReference.IAppServerService>(valueA, valueB).Channel;
+            com = new ServiceWrapper<KNmHaculBD.ServiceReference.IAppServerService>(servidor, puerto).Channel;
         }
         #endregion
 

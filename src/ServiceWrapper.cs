@@ -3,17 +3,17 @@ using System.ServiceModel;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Crea el canal WCF hacia el servidor de aplicaciones: valueA es el nombre del servidor y
-    /// valueB su puerto. net.tcp es sesionado, como lo pide el contrato (SessionMode.Required).
+    /// Crea el canal WCF hacia el servidor de aplicaciones en servidor:puerto. net.tcp es sesionado,
+    /// como lo pide el contrato (SessionMode.Required).
     /// </summary>
     public class ServiceWrapper<T>
     {
         public T Channel;
 
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string servidor, string puerto)
         {
             Channel = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/")).CreateChannel();
+                new EndpointAddress("net.tcp://" + servidor + ":" + puerto + "/")).CreateChannel();
         }
     }
 }
