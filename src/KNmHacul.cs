@@ -409,9 +409,7 @@ namespace KNmHaculBD
         {
             try
             {
-                DateTime newDatosOut;
-                newDatosOut = com.BuscarFechaServidor();
-                return newDatosOut;
+                return com.BuscarFechaServidor();
             }
             catch (FaultException fa)
             {
@@ -491,8 +489,7 @@ namespace KNmHaculBD
             try
             {
                 object[] newpdataIN = (object[])pDataIN;
-                int nerror = com.GenerarRMT(newpdataIN);
-                return nerror;
+                return com.GenerarRMT(newpdataIN);
             }
             catch (FaultException fa)
             {
@@ -543,8 +540,6 @@ namespace KNmHaculBD
             {
                 object[] pDatos = (object[])pDataIN;
                 object[] newDatOUT;
-                // pStError is assigned by the call only on success, so each retry branch uses its
-                // own local and copies it out to satisfy definite assignment.
                 int nerror = com.EjecutarSQL(pDatos, out newDatOUT, out pStError);
                 pDataOUT = newDatOUT;
                 return nerror;
@@ -559,20 +554,18 @@ namespace KNmHaculBD
                 // On retry the input is cast again from pDataIN because the try block's locals are
                 // out of scope here.
                 object[] pDatos = (object[])pDataIN;
-                object[] newDatOUT; string nstError;
-                int nerror = com.EjecutarSQL(pDatos, out newDatOUT, out nstError);
+                object[] newDatOUT;
+                int nerror = com.EjecutarSQL(pDatos, out newDatOUT, out pStError);
                 pDataOUT = newDatOUT;
-                pStError = nstError;
                 return nerror;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
                 object[] pDatos = (object[])pDataIN;
-                object[] newDatOUT; string nstError;
-                int nerror = com.EjecutarSQL(pDatos, out newDatOUT, out nstError);
+                object[] newDatOUT;
+                int nerror = com.EjecutarSQL(pDatos, out newDatOUT, out pStError);
                 pDataOUT = newDatOUT;
-                pStError = nstError;
                 return nerror;
             }
             catch (Exception ex)
